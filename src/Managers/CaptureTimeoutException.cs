@@ -1,0 +1,10 @@
+using System;
+
+namespace TelemetryViewer.Managers
+{
+    [Serializable]
+    class CaptureTimeoutException : Exception
+    {
+        public CaptureTimeoutException() : base() { }
+    }
+}
