@@ -68,6 +68,10 @@ namespace TelemetryViewer.Managers
             {
                 Directory.CreateDirectory(basePath);
             }
+            if(!Directory.Exists(basePathConfig))
+            {
+                Directory.CreateDirectory(basePathConfig);
+            }
         }
         /// <summary>
         /// Rebuilds the whole tree from the database with one query per node. Events and sessions

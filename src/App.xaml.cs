@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace TelemetryViewer
+{
+    /// <summary>
+    /// Starts MainWindow (StartupUri), whose constructor does the rest.
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}
