@@ -1,0 +1,27 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using System.Windows.Markup;
+
+namespace TelemetryViewer.Utility
+{
+    /// <summary>
+    /// Base of the multi-value converters: XAML writes {m:Name} and gets one shared T, with no
+    /// resource.
+    /// </summary>
+    public abstract class MultiConverterMarkupExtension<T> : MarkupExtension, IMultiValueConverter where T : class, new()
+    {
+        private static T converter = null;
+
+        public override object ProvideValue(IServiceProvider serviceProvider)
+        {
+            if (converter == null)
+                converter = new T();
+            return converter;
+        }
+
+        public abstract object Convert(object[] values, Type targetType, object parameter, CultureInfo culture);
+
+        public abstract object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture);
+    }
+}
