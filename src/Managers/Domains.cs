@@ -51,7 +51,7 @@ namespace TelemetryViewer.Managers {
             var httpClient = new HttpClient(new HttpClientHandler() {
                 ClientCertificateOptions = ClientCertificateOption.Manual
             });
-            httpClient.BaseAddress = new Uri("https://203.0.113.10/viewer/");
+            httpClient.BaseAddress = new Uri(Properties.Settings.Default.serverUrl);
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
             try {

@@ -37,7 +37,7 @@ namespace TelemetryViewer.Managers
                     ClientCertificateOptions = ClientCertificateOption.Manual
                 })
             {
-                BaseAddress = new Uri("https://203.0.113.10/viewer/")
+                BaseAddress = new Uri(Properties.Settings.Default.serverUrl)
             };
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             try

@@ -83,7 +83,7 @@ namespace TelemetryViewer.Managers
 
 
             HttpClient client = new HttpClient(handler);
-            client.BaseAddress = new Uri("https://203.0.113.10/viewer/");
+            client.BaseAddress = new Uri(Properties.Settings.Default.serverUrl);
 
             // Add an Accept header for JSON format.
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -131,7 +131,7 @@ namespace TelemetryViewer.Managers
 
 
             HttpClient client = new HttpClient(handler);
-            client.BaseAddress = new Uri("https://203.0.113.10/viewer/");
+            client.BaseAddress = new Uri(Properties.Settings.Default.serverUrl);
 
             // Add an Accept header for JSON format.
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

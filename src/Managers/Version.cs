@@ -33,7 +33,7 @@ namespace TelemetryViewer.Managers
 
 
             HttpClient client = new HttpClient(handler);
-            client.BaseAddress = new Uri("http://203.0.113.10/viewer/");
+            client.BaseAddress = new Uri(Properties.Settings.Default.versionUrl);
 
             // Add an Accept header for JSON format.
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
