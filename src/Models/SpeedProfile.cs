@@ -3,8 +3,9 @@ using LiveCharts.Geared;
 namespace TelemetryViewer.Models {
     /// <summary>
     /// Holds four series for one lap. Every series is wrapped with Quality.Highest when it is
-    /// created.
+    /// created. Deltas are NaN without a best lap, so the .nsld files write NaN as "NaN".
     /// </summary>
+    [System.Text.Json.Serialization.JsonNumberHandling(System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals)]
     class SpeedProfile {
         public GearedValues<double> distances { get; set; }
         public GearedValues<double> times { get; set; }
