@@ -171,9 +171,9 @@ namespace TelemetryViewer.Managers
                 circuit = _circuit,
                 date = DateTimeOffset.UtcNow.ToUnixTimeSeconds()
             };
-            // A new name that is already in the tree, including the event's own current name,
-            // skips the whole update, circuit included.
-            if (tree.FindAll(x => x.name == newEvent.name).Count == 0)
+            // A new name that another event already has skips the whole update, circuit
+            // included. The event itself is left out, so it may keep its name.
+            if (tree.FindAll(x => x.name == newEvent.name && x.id != newEvent.id).Count == 0)
             {
                 using (IDbConnection cnn = new SQLiteConnection(LoadConnectionString()))
                 {
@@ -511,7 +511,7 @@ namespace TelemetryViewer.Managers
                 {
                 }
                 UpdateEventTree();
-                TreeItem newSession = tree.Find(x => x.id == r.parent);
+                TreeItem newSession = getSession(r.parent);
                 if (newSession != null)
                 {
                     newSession.isExpanded = true;

@@ -324,7 +324,7 @@ namespace TelemetryViewer.Managers
                     {
                         mapConfig = (MapConfig)System.Text.Json.JsonSerializer.Deserialize(json, typeof(MapConfig));
                     }
-                    catch (Exception) { mapConfig = new MapConfig() { id = idCircuit }; }
+                    catch (Exception) { mapConfig = new MapConfig() { id = circuitId }; }
                     finally { sr.Close(); }
                 }
             }

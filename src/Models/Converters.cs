@@ -121,10 +121,9 @@ namespace TelemetryViewer.Models
                             return new SolidColorBrush(Colors.LightGray);
                         }
 
-                        // The last sector column's name comes from the view's row count, not from
-                        // the column list. With 5 rows this tests "S2". A "⯇" row is greyed in
-                        // that column only when the count produces its name.
-                        if (colname == "S" + (dataView.Count - 3).ToString() && row.Field<string>("Type") == "⯇")
+                        // The table is Type, Tot, Lap, S1..Sn, Time, so the last sector column is
+                        // "S" + (column count - 4). On a "⯇" row that column is greyed.
+                        if (colname == "S" + (dataView.Table.Columns.Count - 4).ToString() && row.Field<string>("Type") == "⯇")
                         {
                             return new SolidColorBrush(Colors.LightGray);
                         }
@@ -374,7 +373,7 @@ namespace TelemetryViewer.Models
                 }
                 else
                 {
-                    return new LiveCharts.Geared.GearedValues<double>();
+                    return LiveCharts.Geared.Geared.WithQuality<double>(new LiveCharts.Geared.GearedValues<double>(serie.values), LiveCharts.Geared.Quality.Highest);
                 }
             }
             catch (Exception )
