@@ -442,9 +442,6 @@ namespace LiveCharts.Geared
     /// <summary>Drawing quality requested for a series (the stand-in always draws every point).</summary>
     public enum Quality
     {
-        Low,
-        Medium,
-        High,
         Highest,
     }
 

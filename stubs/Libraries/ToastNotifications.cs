@@ -175,22 +175,17 @@ namespace ToastNotifications.Position
     public enum Corner
     {
         TopRight,
-        TopLeft,
-        BottomRight,
-        BottomLeft,
     }
 
     /// <summary>Places toasts at a corner of a window's client area, offset inwards by offsetX/offsetY.</summary>
     public class WindowPositionProvider
     {
-        private readonly Corner corner;
         private readonly double offsetX;
         private readonly double offsetY;
 
         public WindowPositionProvider(Window parentWindow, Corner corner, double offsetX, double offsetY)
         {
             ParentWindow = parentWindow;
-            this.corner = corner;
             this.offsetX = offsetX;
             this.offsetY = offsetY;
         }
@@ -201,11 +196,8 @@ namespace ToastNotifications.Position
         internal Point Place(Size size, double stacked)
         {
             Rect area = ParentArea();
-            bool right = corner == Corner.TopRight || corner == Corner.BottomRight;
-            bool top = corner == Corner.TopRight || corner == Corner.TopLeft;
-            double x = right ? area.Right - offsetX - size.Width : area.Left + offsetX;
-            double y = top ? area.Top + offsetY + stacked : area.Bottom - offsetY - stacked - size.Height;
-            return new Point(x, y);
+            // Corner.TopRight, the only corner: offsetX in from the right, offsetY down from the top.
+            return new Point(area.Right - offsetX - size.Width, area.Top + offsetY + stacked);
         }
 
         /// <summary>The parent's client area on screen in DIPs, or the desktop work area if it is not shown.</summary>
