@@ -535,7 +535,8 @@ namespace TelemetryViewer
                 {
                     Dialog.IsOpen = false;
                     int id = this.mainModelView.eventExplorerManager.AddEvent(this.mainModelView.modalsManager.newItem.name, this.mainModelView.modalsManager.newItem.circuit);
-                    this.mainModelView.eventExplorerManager.getEvent(id).isSelected = true;
+                    if (id > -1)
+                        this.mainModelView.eventExplorerManager.getEvent(id).isSelected = true;
                 }
             } else
             {
@@ -586,7 +587,8 @@ namespace TelemetryViewer
                     Dialog.IsOpen = false;
                     // tree.Find returns null if no tree item has the parent id.
                     this.mainModelView.eventExplorerManager.tree.Find(x => x.id == this.mainModelView.modalsManager.newItem.parent).isExpanded = true;
-                    this.mainModelView.eventExplorerManager.getSession(id).isSelected = true;
+                    if (id > -1)
+                        this.mainModelView.eventExplorerManager.getSession(id).isSelected = true;
                 }
             }
             else

@@ -427,7 +427,8 @@ namespace TelemetryViewer.Managers
                 offset = offset,
                 rotation = rot,
                 sectors = new List<double>(sectors),
-                positionMode = positionMode
+                positionMode = positionMode,
+                circuitRealLen = circuitRealLen
             };
         }
         /// <summary>
