@@ -166,6 +166,13 @@ namespace TelemetryViewer.Managers
             run = rn;
             mapManager.Import(evn.circuit);
             Clear();
+            // Connect found no stream.
+            if (!isReceiving)
+            {
+                isCapturing = false;
+                spinner = Visibility.Collapsed;
+                return;
+            }
             OpenLap();
             lastTrigger = float.NaN;
             refreshWatch = Stopwatch.StartNew();
@@ -182,7 +189,12 @@ namespace TelemetryViewer.Managers
                         byte[] mex = ReadMessage(input, size);
                         if (!isCapturing || input != stream)
                             break;
-                        Application.Current.Dispatcher.Invoke(new Action(() => Capture(mex)));
+                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            // A consult opened meanwhile has ended the capture.
+                            if (isCapturing && input == stream)
+                                Capture(mex);
+                        }));
                     }
                 }
                 catch (Exception ex)
@@ -195,6 +207,7 @@ namespace TelemetryViewer.Managers
                     {
                         Application.Current.Dispatcher.Invoke(new Action(() =>
                         {
+                            isCapturing = false;
                             spinner = Visibility.Collapsed;
                             notifier.ShowError(ex is CaptureTimeoutException ? "No telemetry received in the last seconds!" : "An error occurred reading the telemetry!");
                         }));
@@ -285,6 +298,7 @@ namespace TelemetryViewer.Managers
             {
                 refreshWatch.Restart();
                 NotifyPropertyChanged("viewData");
+                NotifyPropertyChanged("currentLap");
             }
             if (resynkWatch.ElapsedMilliseconds >= 1000)
             {
@@ -300,14 +314,15 @@ namespace TelemetryViewer.Managers
         }
 
         /// <summary>
-        /// The time behind (positive) or ahead of the best lap at this distance; NaN without one.
+        /// The time behind (positive) or ahead of the best lap at the profile point just stored,
+        /// against the best lap's point of the same index; NaN without one or past its end.
         /// </summary>
         double Delta()
         {
             Lap best = laps.FirstOrDefault(l => l.isBest);
             if (best == null)
                 return double.NaN;
-            int i = best.speedProfile.distances.TakeWhile(d => d < distance).Count();
+            int i = currentLap.speedProfile.times.Count - 1;
             return i < best.speedProfile.times.Count ? time - best.speedProfile.times[i] : double.NaN;
         }
 
@@ -393,8 +408,14 @@ namespace TelemetryViewer.Managers
             EndConsult();
         }
 
+        /// <summary>
+        /// A running capture ends first, as Disconnect ends it, so it never writes into the
+        /// opened data.
+        /// </summary>
         void BeginConsult(TreeItem evn, TreeItem ses, TreeItem rn)
         {
+            isCapturing = false;
+            isReceiving = false;
             isConsulting = true;
             evnt = evn;
             session = ses;

@@ -445,8 +445,11 @@ namespace LiveCharts.Geared
         Highest,
     }
 
-    /// <summary>A plain list of chart values; System.Text.Json reads and writes it as a JSON array.</summary>
-    public class GearedValues<T> : List<T>
+    /// <summary>
+    /// An observable list of chart values: a series bound to it redraws as values are added.
+    /// System.Text.Json reads and writes it as a JSON array.
+    /// </summary>
+    public class GearedValues<T> : System.Collections.ObjectModel.ObservableCollection<T>
     {
         public GearedValues()
         {
