@@ -539,12 +539,16 @@ namespace TelemetryViewer.Managers
                     {
                         File.Delete(basePath + @"\" + Event.path + @"\" + Session.path + @"\" + Run.path + @"\" + l.path + ".nsld");
                     }
+                    if (File.Exists(basePath + @"\" + Event.path + @"\" + Session.path + @"\" + Run.path + @"\" + l.path + ".nslr"))
+                    {
+                        File.Delete(basePath + @"\" + Event.path + @"\" + Session.path + @"\" + Run.path + @"\" + l.path + ".nslr");
+                    }
                 }
                 catch (Exception e)
                 {
                 }
                 UpdateEventTree();
-                TreeItem newRun = tree.Find(x => x.id == l.parent);
+                TreeItem newRun = getRun(l.parent);
                 if (newRun != null)
                 {
                     newRun.isExpanded = true;
@@ -634,7 +638,7 @@ namespace TelemetryViewer.Managers
             string filePath = basePath + @"\" + ev.path + @"\" + s.path + @"\" + r.path + @"\" + l.path + ".nsld";
             if (File.Exists(filePath))
             {
-                using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Write))
+                using (var stream = File.Open(filePath, FileMode.Truncate, FileAccess.Write))
                 {
                     using (StreamWriter writer = new StreamWriter(stream))
                     {
@@ -663,7 +667,7 @@ namespace TelemetryViewer.Managers
             string filePath = basePath + @"\" + ev.path + @"\" + s.path + @"\" + r.path + @"\" + l.path + ".nslr";
             if (File.Exists(filePath))
             {
-                using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Write))
+                using (var stream = File.Open(filePath, FileMode.Truncate, FileAccess.Write))
                 {
                     using (StreamWriter writer = new StreamWriter(stream))
                     {

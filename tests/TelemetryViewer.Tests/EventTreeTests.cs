@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using TelemetryViewer.Managers;
+using TelemetryViewer.Models;
 using Xunit;
 
 namespace TelemetryViewer.Tests
@@ -83,6 +84,23 @@ namespace TelemetryViewer.Tests
             Assert.True(session.isExpanded);
             Assert.True(session.isSelected);
             Assert.False(Directory.Exists(@".\Data\Estoril\Qualifying\Run_0001"));
+        }
+
+        [Fact]
+        public void RemoveLap_DeletesItsReport_SoANewLapInItsPlaceHasNone()
+        {
+            int ev = explorer.AddEvent("Portimao", 1);
+            int ses = explorer.AddSession("FP3", ev);
+            int run = explorer.AddRun(ses);
+            var first = explorer.getLap(explorer.AddLap(run));
+            var (e, s, r) = (explorer.getEvent(ev), explorer.getSession(ses), explorer.getRun(run));
+            EventExplorer.WriteLapReport(new LapReport() { lap = new Lap() { number = 1 } }, e, s, r, first);
+
+            explorer.RemoveLap(first);
+            var second = explorer.getLap(explorer.AddLap(run));
+
+            Assert.Equal(first.path, second.path);
+            Assert.Null(EventExplorer.ReadLapReport(e, s, explorer.getRun(run), second));
         }
 
         [Fact]

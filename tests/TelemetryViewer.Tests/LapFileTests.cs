@@ -58,6 +58,12 @@ namespace TelemetryViewer.Tests
             Assert.Equal(91.25, readReport.lap.lapTime);
             var stats = readReport.stats.Single();
             Assert.Equal(("speed", 80.5m, 150.25m, 218m), (stats.name, stats.min, stats.avg, stats.max));
+
+            // Written again, shorter: no bytes of the longer JSON may stay behind.
+            EventExplorer.WriteLapDetail(new Lap() { number = 4 }, ev, session, run, lap);
+            EventExplorer.WriteLapReport(new LapReport() { lap = new Lap() { number = 4 } }, ev, session, run, lap);
+            Assert.Equal(4, EventExplorer.ReadLapDetail(ev, session, run, lap).number);
+            Assert.Equal(4, EventExplorer.ReadLapReport(ev, session, run, lap).lap.number);
         }
 
         [Fact]
