@@ -25,7 +25,7 @@ namespace TelemetryViewer.Managers
 
                 var elapse = TimeSpan.FromSeconds(seconds);
 
-                if (seconds >= 60)
+                if (Math.Abs(seconds) >= 60)
                 {
                     return (seconds < 0 ? "-" : "") + elapse.ToString("m\\:ss\\.fff");
                 }
@@ -74,7 +74,7 @@ namespace TelemetryViewer.Managers
 
                 var elapse = TimeSpan.FromSeconds(seconds);
 
-                if (seconds >= 60)
+                if (Math.Abs(seconds) >= 60)
                 {
                     return (seconds < 0 ? "-" : "+") + elapse.ToString("m\\:ss\\.fff");
                 }

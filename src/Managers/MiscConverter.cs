@@ -21,7 +21,7 @@ namespace TelemetryViewer.Managers
                 {
                     return (parameter == null || bool.Parse((string)parameter)) ? Visibility.Visible : Visibility.Collapsed;
                 }
-                return (parameter != null && bool.Parse((string)parameter)) ? Visibility.Visible : Visibility.Collapsed;
+                return (parameter != null && !bool.Parse((string)parameter)) ? Visibility.Visible : Visibility.Collapsed;
             }
             catch (Exception)
             {

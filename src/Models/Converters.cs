@@ -698,7 +698,7 @@ namespace TelemetryViewer.Models
 
                 if (values[2] == DependencyProperty.UnsetValue)
                 {
-                    return double.MaxValue;
+                    return double.MinValue;
                 }
 
                 // Any non-null values[2] overrides the channel's own minimum. It must be a boxed

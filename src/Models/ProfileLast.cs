@@ -16,8 +16,7 @@ namespace TelemetryViewer.Models {
         /// 0.0, or "--" for "timeS". Unknown parameters fall through to distances.
         /// </summary>
         public override Object Convert(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture) {
-            // On an empty series Last() throws, and the catch then returns an empty GearedValues
-            // rather than a number.
+            // On an empty series Last() throws, and the catch then gives what a null lap gives.
             try {
                 TimeFormat t = new TimeFormat();
                 if ((string)parameter == "speed") {
@@ -36,7 +35,7 @@ namespace TelemetryViewer.Models {
                 }
                 return ((Lap) value) == null? 0.0 : double.IsNaN(((Lap)value).speedProfile.distances.Last()) ? 0.0 : ((Lap)value).speedProfile.distances.Last();
             } catch (Exception) {
-                return new GearedValues<double>();
+                return (string)parameter == "timeS" ? "--" : 0.0;
             }
         }
         public override Object ConvertBack(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture) { throw new System.NotSupportedException(); }

@@ -235,7 +235,7 @@ namespace TelemetryViewer.Models
             try
             {
                 if (values[0] == DependencyProperty.UnsetValue)
-                    return false;
+                    return true;
 
                 int idxTab = int.Parse((string)values[1]);
                 int idxChart = int.Parse((string)values[2]);
