@@ -116,10 +116,10 @@ namespace TelemetryViewer.Managers
                     {
                         // Sector boundaries are stored in real-length units and scaled to map
                         // units here; circuitRealLen 4000 over a 2000-unit map turns 1000 into
-                        // 500.
+                        // 500. The offset is in map units already, as in offsetIndex.
                         int val = (int)(s * circuitLen / circuitRealLen);
-                        int modulOffset = ((offset < 0 ? (int)(circuitRealLen + offset * circuitRealLen / circuitLen) : (int)(offset * circuitRealLen / circuitLen)) + val) % (int)circuitRealLen;
-                        int newOffset = modulOffset > 0 ? modulOffset : (int)circuitRealLen + modulOffset;
+                        int modulOffset = ((offset < 0 ? (int)circuitLen + offset : offset) + val) % (int)circuitLen;
+                        int newOffset = modulOffset > 0 ? modulOffset : (int)circuitLen + modulOffset;
                         Vertex item = mapVertex.Where(x => x.d >= newOffset).FirstOrDefault();
                         int itemIndex = mapVertex.IndexOf(item);
                         // After the last vertex the heading is taken towards vertex 0, closing the
@@ -196,15 +196,15 @@ namespace TelemetryViewer.Managers
                 return false;
         }
         /// <summary>
-        /// Places the car by lap distance. Offset is turned into real units, added to the scaled
-        /// distance and wrapped by the map length.
+        /// Places the car by lap distance. Offset, in map units like the scaled distance, is added
+        /// to it and wrapped by the map length.
         /// </summary>
         public void setPosition(double distance)
         {
             double circuitLen = mapVertex[mapVertex.Count - 1].d;
-            // A negative offset counts back from the real length: offset -100, map 2000, real 4000
-            // gives 4000 - 200 = 3800.
-            int Offset = offset < 0 ? (int)(circuitRealLen + offset * circuitRealLen / circuitLen) : (int)((offset * circuitRealLen) / circuitLen);
+            // A negative offset counts back from the map length: offset -100 on a 2000-unit map
+            // gives 1900.
+            int Offset = offset < 0 ? (int)circuitLen + offset : offset;
             double realDistance = distance * autoGain;
 
             int modDist = (int)realDistance + Offset;

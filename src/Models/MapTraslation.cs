@@ -22,17 +22,18 @@ namespace TelemetryViewer.Models {
                 double maxY = (double)values[4];
                 double minY = (double)values[5];
 
-                double dimX = Math.Abs(maxX-minX);
-                double dimY = Math.Abs(maxY-minY);
+                double dimX = Math.Abs(maxY-minY);
+                double dimY = Math.Abs(maxX-minX);
 
                 // A zero extent uses scale 0.5 instead of dividing by zero.
                 double scaleX = dimX == 0 ? 0.5 : (canvasW / dimX);
                 double scaleY = dimY == 0 ? 0.5 : (canvasH / dimY);
 
-                // The axis that fits tighter sets the scale, times 0.7. Example: canvas 800×400, X
-                // 0–200, Y 0–100: both ratios are 2, so 4 × 0.7 = 2.8, and parameter "1" gives 400
-                // − 50 × 2.8 = 260.
-                double otherScale = (canvasW/canvasH) > (dimX/dimY) ? (scaleY * 0.7) : (scaleX * 0.7);
+                // The same scale that MapSize draws with: dimX is the Y extent and dimY the X
+                // extent, and the axis that fits tighter sets the scale, times 0.75. Example:
+                // canvas 800×400, X 0–100, Y 0–200: both ratios are 4, so 4 × 0.75 = 3, and
+                // parameter "1" gives 400 − 100 × 3 = 100.
+                double otherScale = (canvasW/canvasH) > (dimX/dimY) ? (scaleY * 0.75) : (scaleX * 0.75);
                 
                 double id = double.Parse((string)parameter);
                 
