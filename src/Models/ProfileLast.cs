@@ -1,4 +1,3 @@
-using LiveCharts.Geared;
 using System;
 using System.Linq;
 using System.Text;

@@ -100,7 +100,7 @@ namespace TelemetryViewer.Tests
             var second = explorer.getLap(explorer.AddLap(run));
 
             Assert.Equal(first.path, second.path);
-            Assert.Null(EventExplorer.ReadLapReport(e, s, explorer.getRun(run), second));
+            Assert.Null(EventExplorer.ReadLapReport(e, s, r, second));
         }
 
         [Fact]
