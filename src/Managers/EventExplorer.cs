@@ -295,7 +295,7 @@ namespace TelemetryViewer.Managers
             {
                 // Runs are sorted by progr ascending, so the last item holds the highest value.
                 // With runs 1, 2 and 5 the next one is 6, and gaps are never refilled.
-                nextProgr = Session.Items.AsList().ToList().LastOrDefault().progr + 1;
+                nextProgr = Session.Items.AsList().LastOrDefault().progr + 1;
             }
             newRun.progr = nextProgr;
 
@@ -347,7 +347,7 @@ namespace TelemetryViewer.Managers
 
             if (Run.Items.Count > 0)
             {
-                nextProgr = Run.Items.AsList().ToList().LastOrDefault().progr + 1; //Progressivo che follow i lap di quel run
+                nextProgr = Run.Items.AsList().LastOrDefault().progr + 1; //Progressivo che follow i lap di quel run
             }
 
             newLap.progr = nextProgr;
@@ -700,12 +700,12 @@ namespace TelemetryViewer.Managers
             
             using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
             {
-                using (StreamReader writer = new StreamReader(stream))
+                using (StreamReader reader = new StreamReader(stream))
                 {
-                    string pippo = writer.ReadToEnd();
+                    string jsonString = reader.ReadToEnd();
                     try
                     {
-                        lr = (LapReport)JsonSerializer.Deserialize(pippo, typeof(LapReport));
+                        lr = (LapReport)JsonSerializer.Deserialize(jsonString, typeof(LapReport));
                     }
                     catch(Exception e)
                     {
@@ -713,7 +713,7 @@ namespace TelemetryViewer.Managers
                     }
                     finally
                     {
-                        writer.Close();
+                        reader.Close();
                     }
                 }
             }
@@ -730,12 +730,12 @@ namespace TelemetryViewer.Managers
             //L'errore avviene quando il file di detaglio di un lap non è coerente col lap, ovvero dati caricati non coerenti
             using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
             {
-                using (StreamReader writer = new StreamReader(stream))
+                using (StreamReader reader = new StreamReader(stream))
                 {
-                    string pippo = writer.ReadToEnd();
+                    string jsonString = reader.ReadToEnd();
                     try
                     {
-                        lp = (Lap)JsonSerializer.Deserialize(pippo, typeof(Lap));
+                        lp = (Lap)JsonSerializer.Deserialize(jsonString, typeof(Lap));
                     }
                     catch (Exception e)
                     {
@@ -743,7 +743,7 @@ namespace TelemetryViewer.Managers
                     }
                     finally
                     {
-                        writer.Close();
+                        reader.Close();
                     }
                 }
             }
@@ -785,9 +785,9 @@ namespace TelemetryViewer.Managers
             {
                 using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
                 {
-                    using (StreamReader writer = new StreamReader(stream))
+                    using (StreamReader reader = new StreamReader(stream))
                     {
-                        string jsonString = writer.ReadToEnd();
+                        string jsonString = reader.ReadToEnd();
                         try
                         {
                             rc = (ObservableCollection<ReportConfig>)JsonSerializer.Deserialize(jsonString, typeof(ObservableCollection<ReportConfig>));
@@ -800,7 +800,7 @@ namespace TelemetryViewer.Managers
                         }
                         finally
                         {
-                            writer.Close();
+                            reader.Close();
                         }
                     }
                 }
@@ -831,9 +831,7 @@ namespace TelemetryViewer.Managers
         /// </summary>
         public ObservableCollection<TabConfig> ResetTabConfig()
         {
-            ObservableCollection<TabConfig> tabConfigs = null;
-
-            tabConfigs = new ObservableCollection<TabConfig>();
+            ObservableCollection<TabConfig> tabConfigs = new ObservableCollection<TabConfig>();
             //chart chart1
             ObservableCollection<ChartConfig> chartConfig = new ObservableCollection<ChartConfig>();
 
@@ -977,9 +975,9 @@ namespace TelemetryViewer.Managers
             {
                 using (var stream = File.Open( filePath, FileMode.Open, FileAccess.Read))
                 {
-                    using (StreamReader writer = new StreamReader(stream))
+                    using (StreamReader reader = new StreamReader(stream))
                     {
-                        string jsonString = writer.ReadToEnd();
+                        string jsonString = reader.ReadToEnd();
                         try
                         {
                             tabConfigs = (ObservableCollection<TabConfig>)JsonSerializer.Deserialize(jsonString, typeof(ObservableCollection<TabConfig>));
@@ -992,7 +990,7 @@ namespace TelemetryViewer.Managers
                         }
                         finally
                         {
-                            writer.Close();
+                            reader.Close();
                         }
                     }
                 }
