@@ -569,8 +569,8 @@ namespace TelemetryViewer
 
         public void mod_session_open(object Sender, RoutedEventArgs e)
         {
-            int eventId = (int)((MenuItem)Sender).CommandParameter;
-            this.mainModelView.modalsManager.newItem = new TreeItem(this.mainModelView.eventExplorerManager.getSession(eventId));
+            int sessionId = (int)((MenuItem)Sender).CommandParameter;
+            this.mainModelView.modalsManager.newItem = new TreeItem(this.mainModelView.eventExplorerManager.getSession(sessionId));
             this.mainModelView.modalsManager.newItem.toModify = true;
             this.mainModelView.modalsManager.newSession = Visibility.Visible;
             Dialog.IsOpen = true;
@@ -936,9 +936,9 @@ namespace TelemetryViewer
 
                     for (int i = 1; i < grid.Columns.Count; i++)
                     {
-                        double how = this.mainModelView.receiverManager.reportConfig.Where(rc => rc.active && (rc.min || rc.max || rc.avg)).ToArray()[i-1].numberOfColumn;
+                        double entryColumns = this.mainModelView.receiverManager.reportConfig.Where(rc => rc.active && (rc.min || rc.max || rc.avg)).ToArray()[i-1].numberOfColumn;
                         double value = (width - 110) / numberOfColumns;
-                        grid.Columns[i].Width = how * (value > 70 ? 70 : value < 50 ? 50 : value);
+                        grid.Columns[i].Width = entryColumns * (value > 70 ? 70 : value < 50 ? 50 : value);
                     }
                 }
 
@@ -969,9 +969,9 @@ namespace TelemetryViewer
         /// </summary>
         void export(object Sender, RoutedEventArgs e)
         {
-            TelemetryViewer.Managers.ToReportTable3 converter3 = new TelemetryViewer.Managers.ToReportTable3();
+            TelemetryViewer.Managers.ToReportTable3 converterReport = new TelemetryViewer.Managers.ToReportTable3();
             TelemetryViewer.Managers.ToLapTable converterLap = new TelemetryViewer.Managers.ToLapTable();
-            System.Data.DataTable report = (DataTable)converter3.Convert(new object[] { this.mainModelView.receiverManager.lapsReport, this.mainModelView.receiverManager.reportConfig }, typeof(DataTable), null, null);
+            System.Data.DataTable report = (DataTable)converterReport.Convert(new object[] { this.mainModelView.receiverManager.lapsReport, this.mainModelView.receiverManager.reportConfig }, typeof(DataTable), null, null);
             Excels.export((DataTable)converterLap.Convert(this.mainModelView.receiverManager.laps, typeof(DataTable), null, null), report, this.mainModelView.receiverManager.reportConfig);
         }
     }

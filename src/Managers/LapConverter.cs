@@ -127,7 +127,7 @@ namespace TelemetryViewer.Managers
     {
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var r = new TelemetryViewer.Managers.TimeFormat();
+            var timeFormat = new TelemetryViewer.Managers.TimeFormat();
             var table = new System.Data.DataTable();
             try
             {
@@ -163,10 +163,10 @@ namespace TelemetryViewer.Managers
 
                     foreach(var s in item.sectorsTimes)
                     {
-                        l.Add(r.Convert(s, typeof(string), null, null));
+                        l.Add(timeFormat.Convert(s, typeof(string), null, null));
                     }
 
-                    l.Add(r.Convert(item.lapTime, typeof(string), null, null));
+                    l.Add(timeFormat.Convert(item.lapTime, typeof(string), null, null));
 
                     // push row
                     table.Rows.Add(l.ToArray());
@@ -192,7 +192,7 @@ namespace TelemetryViewer.Managers
         public override object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             var table = new System.Data.DataTable();
-            var r = new TelemetryViewer.Managers.TimeFormat();
+            var timeFormat = new TelemetryViewer.Managers.TimeFormat();
             try
             {
                 var list = (ObservableCollection<LapReport>)value;
@@ -216,7 +216,7 @@ namespace TelemetryViewer.Managers
                     // prepare
                     var l = new List<Object>();
                     l.Add(item.lap.number);
-                    l.Add(r.Convert(item.lap.lapTime, typeof(string), null, null));
+                    l.Add(timeFormat.Convert(item.lap.lapTime, typeof(string), null, null));
 
                     foreach (var st in item.stats)
                     {
@@ -249,7 +249,7 @@ namespace TelemetryViewer.Managers
         public override object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             var table = new System.Data.DataTable();
-            var r = new TelemetryViewer.Managers.TimeFormat();
+            var timeFormat = new TelemetryViewer.Managers.TimeFormat();
             try
             {
                 var list = (ObservableCollection<LapReport>)values[0];
@@ -271,7 +271,7 @@ namespace TelemetryViewer.Managers
                     // prepare
                     var l = new List<Object>();
                     l.Add(item.lap.number);
-                    l.Add(r.Convert(item.lap.lapTime, typeof(string), null, null));
+                    l.Add(timeFormat.Convert(item.lap.lapTime, typeof(string), null, null));
 
                     foreach (var rc in cfg.Where(x => x.active))
                     {
@@ -304,7 +304,7 @@ namespace TelemetryViewer.Managers
         public override object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             var table = new System.Data.DataTable();
-            var r = new TelemetryViewer.Managers.TimeFormat();
+            var timeFormat = new TelemetryViewer.Managers.TimeFormat();
             try
             {
                 var list = (ObservableCollection<LapReport>)values[0];
@@ -326,7 +326,7 @@ namespace TelemetryViewer.Managers
                     // prepare
                     var l = new List<Object>();
                     l.Add(item.lap.number);
-                    l.Add(r.Convert(item.lap.lapTime, typeof(string), null, null));
+                    l.Add(timeFormat.Convert(item.lap.lapTime, typeof(string), null, null));
 
                     foreach (var rc in cfg.Where(x => x.active))
                     {
@@ -359,7 +359,6 @@ namespace TelemetryViewer.Managers
         public override object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             var table = new System.Data.DataTable();
-            var r = new TelemetryViewer.Managers.TimeFormat();
             try
             {
                 var list = (ObservableCollection<LapReport>)values[0];

@@ -189,8 +189,8 @@ namespace TelemetryViewer.Managers
         public bool isLapFinish(double distance)
         {
             double realDist = distance * autoGain;
-            double circufitRealLen = mapVertex[mapVertex.Count - 1].d;
-            if (realDist > circufitRealLen)
+            double circuitLen = mapVertex[mapVertex.Count - 1].d;
+            if (realDist > circuitLen)
                 return true;
             else
                 return false;

@@ -92,7 +92,7 @@ namespace TelemetryViewer.Managers
 
             try
             {
-                HttpResponseMessage response = client.PostAsync("login", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(login), Encoding.UTF8, "application/json")).Result;
+                HttpResponseMessage response = client.PostAsync("login", new StringContent(strLogin, Encoding.UTF8, "application/json")).Result;
                 if (response.IsSuccessStatusCode)
                 {
                     currentUser = response.Content.ReadAsAsync<Models.User>().Result;
@@ -140,7 +140,7 @@ namespace TelemetryViewer.Managers
 
             try
             {
-                HttpResponseMessage response = client.PostAsync("hwlogin", new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(hwlogin), Encoding.UTF8, "application/json")).Result;
+                HttpResponseMessage response = client.PostAsync("hwlogin", new StringContent(strLogin, Encoding.UTF8, "application/json")).Result;
                 if (response.IsSuccessStatusCode)
                 {
                     currentUser = response.Content.ReadAsAsync<Models.User>().Result;

@@ -310,7 +310,7 @@ namespace TelemetryViewer.Models
                     return (double)0;
                 }
 
-                return (double) serie.values.ToList().DefaultIfEmpty(0).Where(v => !Double.IsNaN(v)).Min();
+                return serie.values.ToList().DefaultIfEmpty(0).Where(v => !Double.IsNaN(v)).Min();
             }
             catch (Exception)
             {

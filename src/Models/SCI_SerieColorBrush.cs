@@ -23,16 +23,16 @@ namespace TelemetryViewer.Models {
 					return new SolidColorBrush(Colors.White);
 				int i = int.Parse((string)values[1]);
 				int c = int.Parse((string)values[2]);
-				Color tmp;
-				ChartConfig cr = ((ObservableCollection<TabConfig>)values[0])[i].chartConfig[c];
+				Color color;
+				ChartConfig config = ((ObservableCollection<TabConfig>)values[0])[i].chartConfig[c];
 				int numColor = int.Parse((string)parameter);
 				if (numColor == 1) {
-					tmp = cr.FirstColor;
+					color = config.FirstColor;
 				}else {
-					tmp = cr.SecondColor;
+					color = config.SecondColor;
 				}
 				
-				return new SolidColorBrush(tmp);
+				return new SolidColorBrush(color);
 			} catch (Exception) {
 				return new SolidColorBrush(Colors.White);
 			}

@@ -381,9 +381,9 @@ namespace TelemetryViewer.Models
                 int idxAlarm = (int)values[2];
 
                 ObservableCollection<TabConfig> _tabConfig = (ObservableCollection<TabConfig>)values[0];
-                AlarmConfig _tc = _tabConfig[idxTab].alarmConfig[idxAlarm];
+                AlarmConfig _alarmConfig = _tabConfig[idxTab].alarmConfig[idxAlarm];
 
-                string Name = _tc.Name;
+                string Name = _alarmConfig.Name;
                 Channel ch = ((Matrix)values[3]).channels.FirstOrDefault(l => l.name == Name);
                 return (ch != null) ? string.Format("{0}", ch.shortname) : " ";
             }
@@ -413,10 +413,10 @@ namespace TelemetryViewer.Models
                 int idxAlarm = (int)values[2];
 
                 ObservableCollection<TabConfig> _tabConfig = (ObservableCollection<TabConfig>)values[0];
-                AlarmConfig _tc = _tabConfig[idxTab].alarmConfig[idxAlarm];
+                AlarmConfig _alarmConfig = _tabConfig[idxTab].alarmConfig[idxAlarm];
 
                 // Collapsed takes a disabled alarm out of the layout entirely.
-                return (_tc.Enable) ? Visibility.Visible : Visibility.Collapsed;
+                return (_alarmConfig.Enable) ? Visibility.Visible : Visibility.Collapsed;
             }
             catch (Exception)
             {
@@ -443,12 +443,12 @@ namespace TelemetryViewer.Models
                 int idxAlarm = (int)values[2];
 
                 ObservableCollection<TabConfig> _tabConfig = (ObservableCollection<TabConfig>)values[0];
-                AlarmConfig _tc = _tabConfig[idxTab].alarmConfig[idxAlarm];
+                AlarmConfig _alarmConfig = _tabConfig[idxTab].alarmConfig[idxAlarm];
 
                 // The alarm state is the current value of the serie whose name matches the alarm,
                 // taken from the List<Serie> in values[3]. No match yields null, which
                 // Convert.ToBoolean turns into false, so a missing serie reads as inactive.
-                return System.Convert.ToBoolean(((List<Serie>)values[3]).FirstOrDefault(l => l.name == _tc.Name)?.current);
+                return System.Convert.ToBoolean(((List<Serie>)values[3]).FirstOrDefault(l => l.name == _alarmConfig.Name)?.current);
             }
             catch (Exception)
             {
@@ -478,11 +478,11 @@ namespace TelemetryViewer.Models
                 int idxAlarm = (int)values[2];
 
                 ObservableCollection<TabConfig> _tabConfig = (ObservableCollection<TabConfig>)values[0];
-                AlarmConfig _tc = _tabConfig[idxTab].alarmConfig[idxAlarm];
+                AlarmConfig _alarmConfig = _tabConfig[idxTab].alarmConfig[idxAlarm];
 
                 // LightCoral marks an active alarm. Inactive alarms, missing series and failed
                 // lookups all show LightGray.
-                return System.Convert.ToBoolean(((List<Serie>)values[3]).FirstOrDefault(l => l.name == _tc.Name)?.current) ? new SolidColorBrush(Colors.LightCoral) : new SolidColorBrush(Colors.LightGray);
+                return System.Convert.ToBoolean(((List<Serie>)values[3]).FirstOrDefault(l => l.name == _alarmConfig.Name)?.current) ? new SolidColorBrush(Colors.LightCoral) : new SolidColorBrush(Colors.LightGray);
             }
             catch (Exception)
             {
@@ -513,9 +513,9 @@ namespace TelemetryViewer.Models
                 ObservableCollection<TabConfig> _tabConfig = (ObservableCollection<TabConfig>)values[0];
                 // Coded signals are kept in codedConfig but use the AlarmConfig type, so their
                 // name and enable flag behave as they do for alarms.
-                AlarmConfig _tc = _tabConfig[idxTab].codedConfig[idxCoded];
+                AlarmConfig _alarmConfig = _tabConfig[idxTab].codedConfig[idxCoded];
 
-                string Name = _tc.Name;
+                string Name = _alarmConfig.Name;
                 Channel ch = ((Matrix)values[3]).channels.FirstOrDefault(l => l.name == Name);
                 return (ch != null) ? string.Format("{0}", ch.shortname) : " ";
             }
@@ -545,9 +545,9 @@ namespace TelemetryViewer.Models
                 int idxCoded = (int)values[2];
 
                 ObservableCollection<TabConfig> _tabConfig = (ObservableCollection<TabConfig>)values[0];
-                AlarmConfig _tc = _tabConfig[idxTab].codedConfig[idxCoded];
+                AlarmConfig _alarmConfig = _tabConfig[idxTab].codedConfig[idxCoded];
 
-                return (_tc.Enable) ? Visibility.Visible : Visibility.Collapsed;
+                return (_alarmConfig.Enable) ? Visibility.Visible : Visibility.Collapsed;
             }
             catch (Exception)
             {
